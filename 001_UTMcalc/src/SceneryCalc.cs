@@ -17,6 +17,11 @@ namespace UTMcalc
         }
     }
 
+    /// <summary>
+    /// The four corners of the area that GetCalibrationPoint can return.
+    /// </summary>
+    public enum Calibration { TopLeft, TopRight, BottomLeft, BottomRight }
+
     public static class SceneryCalc
     {
         /// <summary>
