@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
+using TextureWater;
 using UTMcalc;
 
 namespace SceneryTools
@@ -17,10 +18,15 @@ namespace SceneryTools
         internal Button calculate;
         internal TextBox results;
         internal SceneryGrid grid;
+        internal TabPage waterTab;
+        internal TextBox folder, log;
+        internal CheckBox runNvdxt;
+        internal Button chunkify, processChunks;
 
         public MainForm()
         {
             InitializeComponent();
+            Waterizer.LogLine = s => log.AppendText(s + Environment.NewLine);
         }
 
         /// <summary>
@@ -66,6 +72,19 @@ namespace SceneryTools
             grid.TilesY = SceneryCalc.WholeTilesY;
         }
 
+        /// <summary>
+        /// Hands the folder and the nvDXT choice to Waterizer, then runs the clicked job.
+        /// </summary>
+        private void Waterize_Click(object sender, EventArgs e)
+        {
+            Waterizer.InputFolder = folder.Text;
+            Waterizer.Nvdxt = runNvdxt.Checked;
+            if (sender == chunkify)
+                Waterizer.ChunkifyTiles();
+            else
+                Waterizer.ProcessChunks();
+        }
+
         private NumericUpDown AddInput(Control parent, string label, int row, decimal min, decimal max, int decimals)
         {
             parent.Controls.Add(new Label { Text = label, Location = new Point(10, 14 + row * 28), AutoSize = true });
@@ -90,6 +109,18 @@ namespace SceneryTools
             this.grid = new SceneryGrid { Location = new Point(380, 10), Size = new Size(400, 505) };
             this.utmTab.Controls.AddRange(new Control[] { calculate, results, grid });
             this.tabs.TabPages.Add(utmTab);
+
+            this.waterTab = new TabPage("Texture water");
+            this.waterTab.Controls.Add(new Label { Text = "Folder", Location = new Point(10, 14), AutoSize = true });
+            this.folder = new TextBox { Location = new Point(70, 10), Width = 710 };
+            this.runNvdxt = new CheckBox { Text = "Run nvDXT", Checked = true, Location = new Point(70, 40), AutoSize = true };
+            this.chunkify = new Button { Text = "Chunkify tiles", Location = new Point(200, 38), Width = 120 };
+            this.processChunks = new Button { Text = "Process chunks", Location = new Point(330, 38), Width = 120 };
+            this.chunkify.Click += Waterize_Click;
+            this.processChunks.Click += Waterize_Click;
+            this.log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Location = new Point(10, 75), Size = new Size(770, 440) };
+            this.waterTab.Controls.AddRange(new Control[] { folder, runNvdxt, chunkify, processChunks, log });
+            this.tabs.TabPages.Add(waterTab);
 
             this.Text = "Scenery tools";
             this.ClientSize = new Size(800, 560);

@@ -60,7 +60,7 @@ namespace TextureWater
                 // The folder must be given without a trailing separator, or the + 1 cuts off the
                 // first character of the file name.
                 string n = t.Substring(folder.Length + 1);
-                string a = folder + @"\a" + n;
+                string a = Path.Combine(folder, "a" + n);
 
                 if (File.Exists(a))
                 {
@@ -97,7 +97,7 @@ namespace TextureWater
 
             // No-alpha chunks and merged chunks both end up in the dds subfolder, so the converter
             // runs there.
-            if (Nvdxt) RunNvdxt(InputFolder + @"\dds");
+            if (Nvdxt) RunNvdxt(Path.Combine(InputFolder, "dds"));
             LogLine?.Invoke("\r\nProcessing complete...");
         }
 
@@ -122,7 +122,7 @@ namespace TextureWater
             startInfo.WorkingDirectory = Path.GetDirectoryName(f);
             // The arguments request DXT3 output with 12 mip levels for every t*.bmp in the folder,
             // written back into the same folder.
-            startInfo.Arguments = "-quality_highest -nmips 12 -dxt3 -Triangle -file \"" + folder + @"\t*.bmp"" -outdir """ + folder + "\"";
+            startInfo.Arguments = "-quality_highest -nmips 12 -dxt3 -Triangle -file \"" + Path.Combine(folder, "t*.bmp") + @""" -outdir """ + folder + "\"";
             LogLine?.Invoke("\r\nRunning Nvdxt: \n\n" + startInfo.Arguments);
             // The process is started without waiting, so the completion message that follows can
             // be logged before conversion ends.
@@ -138,7 +138,7 @@ namespace TextureWater
             int tx = Convert.ToInt32(filename.Substring(InputFolder.Length + 1, 2));
             int ty = Convert.ToInt32(filename.Substring(InputFolder.Length + 3, 2));
             string shortName = filename.Substring(InputFolder.Length + 1);
-            string alphaFile = InputFolder + @"\a" + shortName;
+            string alphaFile = Path.Combine(InputFolder, "a" + shortName);
 
             // Load the texture tile
             Bitmap tiBmp = new Bitmap(filename);
@@ -156,7 +156,7 @@ namespace TextureWater
                 LogLine?.Invoke("Processing with no alpha: " + filename);
 
             // Slice into 16 chunks and save BMP
-            Directory.CreateDirectory(InputFolder + "\\dds");
+            Directory.CreateDirectory(Path.Combine(InputFolder, "dds"));
             for (int ity = 0; ity < 4; ity++)
             {
                 for (int itx = 0; itx < 4; itx++)
@@ -196,7 +196,7 @@ namespace TextureWater
                             LogLine?.Invoke("  - empty Alpha, discarding...");
                         }
                         else
-                            SaveBMP(InputFolder + @"\" + aFile, iBmp);
+                            SaveBMP(Path.Combine(InputFolder, aFile), iBmp);
                     }
                     // Without an alpha, or when it was all white, the texture chunk is redrawn
                     // into a fresh 24-bit bitmap so the saved file has no alpha channel.
@@ -209,11 +209,11 @@ namespace TextureWater
                     {
                         G.DrawImage(tiBmp, new Rectangle(0, 0, tw, tw), tileW - (ity + 1) * tw, tileW - (itx + 1) * tw, tw, tw, GraphicsUnit.Pixel);
                     }
-                    SaveBMP(InputFolder + @"\" + cFile, iBmp);
+                    SaveBMP(Path.Combine(InputFolder, cFile), iBmp);
                     if (!isAlpha || empty)
-                        SaveBMP(InputFolder + @"\dds\" + cFile, iBmp);
+                        SaveBMP(Path.Combine(InputFolder, "dds", cFile), iBmp);
                     else
-                        AddAlphaFromFile(InputFolder, InputFolder + @"\dds", cFile + ".bmp", aFile + ".bmp", tw);
+                        AddAlphaFromFile(InputFolder, Path.Combine(InputFolder, "dds"), cFile + ".bmp", aFile + ".bmp", tw);
 
                     iBmp.Dispose();
                 }
@@ -231,8 +231,8 @@ namespace TextureWater
         }
         public static void AddAlphaFromFile(string input, string output, string chunk, string alpha, int chunkW)
         {
-            Bitmap cBmp = new Bitmap(input + @"\" + chunk);
-            Bitmap aBmp = new Bitmap(input + @"\" + alpha);
+            Bitmap cBmp = new Bitmap(Path.Combine(input, chunk));
+            Bitmap aBmp = new Bitmap(Path.Combine(input, alpha));
 
             byte[] cb;
             byte[] ab;
@@ -250,7 +250,7 @@ namespace TextureWater
                     G.DrawImage(cBmp, new Rectangle(0, 0, cBmp.Width, cBmp.Height));
                 }
                 cBmp.Dispose();
-                o.Save(input + @"\" + chunk);
+                o.Save(Path.Combine(input, chunk), ImageFormat.Bmp);
             }
 
             if (aBmp.PixelFormat == PixelFormat.Format24bppRgb)
@@ -261,13 +261,13 @@ namespace TextureWater
                     G.DrawImage(aBmp, new Rectangle(0, 0, aBmp.Width, aBmp.Height));
                 }
                 aBmp.Dispose();
-                o.Save(input + @"\" + alpha);
+                o.Save(Path.Combine(input, alpha), ImageFormat.Bmp);
             }
 
             // Both files are reread from disk after any conversion, so the byte arrays reflect the
             // saved 32-bit layout, not the bitmaps loaded at the start.
-            cb = File.ReadAllBytes(input + @"\" + chunk);
-            ab = File.ReadAllBytes(input + @"\" + alpha);
+            cb = File.ReadAllBytes(Path.Combine(input, chunk));
+            ab = File.ReadAllBytes(Path.Combine(input, alpha));
             offset = BMP_24_BIT_OFFSET;
             // The value left in pixelsize is the byte count per pixel. For a 2048-wide 32-bit
             // chunk it comes to (16777270 - 54) / 2048² = 4.
@@ -284,7 +284,7 @@ namespace TextureWater
             {
                 cb[p] = ab[p - 1];
             }
-            File.WriteAllBytes(output + @"\" + chunk, cb);
+            File.WriteAllBytes(Path.Combine(output, chunk), cb);
         }
 
         /// <summary>
