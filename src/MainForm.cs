@@ -43,9 +43,10 @@ namespace SceneryTools
             SceneryCalc.WholeTilesX = (int)wholeTilesX.Value;
             SceneryCalc.WholeTilesY = (int)wholeTilesY.Value;
 
+            double tilesX = SceneryCalc.TilesX, tilesY = SceneryCalc.TilesY;
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("Zone: " + SceneryCalc.Zone + (SceneryCalc.South ? " south" : " north"));
-            sb.AppendLine("Tiles: " + SceneryCalc.TilesX.ToString("F2") + " x " + SceneryCalc.TilesY.ToString("F2"));
+            sb.AppendLine("Tiles: " + tilesX.ToString("F2") + " x " + tilesY.ToString("F2"));
             if (!UtmCalcCore.MultipleZoneCheck(area))
                 sb.AppendLine("Check failed: the area spans more than one UTM zone");
             if (!UtmCalcCore.SameHemisphereCheck(area))
@@ -66,8 +67,8 @@ namespace SceneryTools
             }
             results.Text = sb.ToString();
 
-            grid.BoundaryTilesX = (float)SceneryCalc.TilesX;
-            grid.BoundaryTilesY = (float)SceneryCalc.TilesY;
+            grid.BoundaryTilesX = (float)tilesX;
+            grid.BoundaryTilesY = (float)tilesY;
             grid.TilesX = SceneryCalc.WholeTilesX;
             grid.TilesY = SceneryCalc.WholeTilesY;
         }
