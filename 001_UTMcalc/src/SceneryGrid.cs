@@ -46,17 +46,17 @@ namespace UTMcalc
         private int TilePixels()
         {
             float ctrlRatio = this.Width / this.Height;
-            float boundryRatio = TilesX / TilesY;
+            float boundryRatio = (float)TilesX / TilesY;
             float tsW;
-            if (this.Width / TilesX > this.Width / BoundaryTilesX)
+            if (this.Width / (float)TilesX > this.Width / BoundaryTilesX)
                 tsW = this.Width / BoundaryTilesX;
             else
-                tsW = this.Width / TilesX;
+                tsW = this.Width / (float)TilesX;
             float tsH;
-            if (this.Height / TilesY > this.Height / BoundaryTilesY)
+            if (this.Height / (float)TilesY > this.Height / BoundaryTilesY)
                 tsH = this.Height / BoundaryTilesY;
             else
-                tsH = this.Height / TilesY; 
+                tsH = this.Height / (float)TilesY; 
             if (tsW < tsH)
                 return Convert.ToInt32(Math.Truncate(tsW)) - 1;
             else 
@@ -69,7 +69,8 @@ namespace UTMcalc
 
             // The outline starts at pixel 1 so the 3 pixel pen is not clipped on the top and left
             // edges.
-            g.DrawRectangle(new Pen(BoundaryGridColor, 3), 1, 1, TilePixels() * BoundaryTilesX, TilePixels() * BoundaryTilesY);
+            using (Pen boundaryPen = new Pen(BoundaryGridColor, 3))
+                g.DrawRectangle(boundaryPen, 1, 1, TilePixels() * BoundaryTilesX, TilePixels() * BoundaryTilesY);
 
             // Each tile is drawn as its own rectangle offset by whole tile sizes, so tiles share
             // edges with the ones next to them.
@@ -77,7 +78,8 @@ namespace UTMcalc
             {
                 for (int y = 0; y < TilesY; y++)
                 {
-                    g.DrawRectangle(new Pen(TileGridColor, 2), (x*TilePixels())+1, (y*TilePixels())+1, TilePixels(), TilePixels());
+                    using (Pen tilePen = new Pen(TileGridColor, 2))
+                        g.DrawRectangle(tilePen, (x*TilePixels())+1, (y*TilePixels())+1, TilePixels(), TilePixels());
                 }
             }
 

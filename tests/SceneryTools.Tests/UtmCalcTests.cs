@@ -134,6 +134,17 @@ namespace SceneryTools.Tests
                 Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(199, 100).ToArgb());
                 Assert.Equal(Color.Yellow.ToArgb(), bmp.GetPixel(133, 60).ToArgb());
                 Assert.Equal(Color.Yellow.ToArgb(), bmp.GetPixel(60, 133).ToArgb());
+
+                // An area smaller than one tile has no whole tiles; its outline is still drawn.
+                grid.TilesX = 0;
+                grid.TilesY = 0;
+                grid.BoundaryTilesX = 0.75f;
+                grid.BoundaryTilesY = 0.75f;
+                using (Bitmap small = new Bitmap(200, 200))
+                {
+                    grid.DrawToBitmap(small, new Rectangle(0, 0, 200, 200));
+                    Assert.Equal(Color.Blue.ToArgb(), small.GetPixel(199, 100).ToArgb());
+                }
             }
         }
     }
