@@ -148,6 +148,7 @@ namespace TextureWater
             bool empty = false;
             if (isAlpha)
             {
+                alBmp.Dispose();
                 alBmp = new Bitmap(alphaFile);
                 LogLine?.Invoke("Merging: " + filename);
                 LogLine?.Invoke("with alpha: " + alphaFile);
@@ -251,6 +252,7 @@ namespace TextureWater
                 }
                 cBmp.Dispose();
                 o.Save(Path.Combine(input, chunk), ImageFormat.Bmp);
+                o.Dispose();
             }
 
             if (aBmp.PixelFormat == PixelFormat.Format24bppRgb)
@@ -262,7 +264,10 @@ namespace TextureWater
                 }
                 aBmp.Dispose();
                 o.Save(Path.Combine(input, alpha), ImageFormat.Bmp);
+                o.Dispose();
             }
+            cBmp.Dispose();
+            aBmp.Dispose();
 
             // Both files are reread from disk after any conversion, so the byte arrays reflect the
             // saved 32-bit layout, not the bitmaps loaded at the start.
@@ -355,15 +360,6 @@ namespace TextureWater
 
             pfout = Imaging.PixelFormat.Format32bppArgb;
 
-            Bitmap outimg = new Bitmap(s1.Width, s1.Height, pfout);
-
-            Rectangle r = new Rectangle(0, 0, s1.Width, s1.Height);
-
-            // Lock the bitmap in memory so we can directly manipulate the bytes.
-            Imaging.BitmapData bmp1data = bmp1.LockBits(r, Imaging.ImageLockMode.ReadOnly, pf1);
-            Imaging.BitmapData bmp2data = bmp2.LockBits(r, Imaging.ImageLockMode.ReadOnly, pf2);
-            Imaging.BitmapData outimgdata = outimg.LockBits(r, Imaging.ImageLockMode.ReadWrite, pfout);
-
             // Work out the parameters used during iteration.
             byte pixel1Size = 4;
             byte pixel2Size = 4;
@@ -382,6 +378,15 @@ namespace TextureWater
                 pixel2Size = 4;
             else
                 return null;
+
+            Bitmap outimg = new Bitmap(s1.Width, s1.Height, pfout);
+
+            Rectangle r = new Rectangle(0, 0, s1.Width, s1.Height);
+
+            // Lock the bitmap in memory so we can directly manipulate the bytes.
+            Imaging.BitmapData bmp1data = bmp1.LockBits(r, Imaging.ImageLockMode.ReadOnly, pf1);
+            Imaging.BitmapData bmp2data = bmp2.LockBits(r, Imaging.ImageLockMode.ReadOnly, pf2);
+            Imaging.BitmapData outimgdata = outimg.LockBits(r, Imaging.ImageLockMode.ReadWrite, pfout);
 
             int bytes1 = bmp1data.Stride * bmp1data.Height;
             int bytes2 = bmp2data.Stride * bmp2data.Height;
