@@ -102,7 +102,7 @@ namespace UTMcalc
         /// </summary>
         public static double UtmCentralMeridian(int utmZone)
         {
-            return DegToRad(-183.0 + (((double)utmZone) * 6.0));
+            return DegToRad(-183.0 + (utmZone * 6.0));
         }
 
         /// <summary>
@@ -163,7 +163,6 @@ namespace UTMcalc
             // Precalculate t
             double t = Math.Tan(phi);
             double t2 = t * t;
-            double tmp = (t2 * t2 * t2) - Math.Pow(t, 6.0);
 
             // Precalculate l
             double l = lambda - lambda0;
@@ -216,49 +215,49 @@ namespace UTMcalc
             // Precalculate ephsilon^2
             double eccPrimeSquared = (Math.Pow(smA, 2.0) - Math.Pow(smB, 2.0)) / Math.Pow(smB, 2.0);
             double footpointLatitude = FootpointLatitude(y);
-            double T1, C1, c1d, c2d, c3d;
+            double t, nPow, cosPhi, nu2, t2;
 
             // Precalculate cos (footpointLatitude)
-            c1d = Math.Cos(footpointLatitude);
-            c2d = eccPrimeSquared * Math.Pow(c1d, 2.0);
+            cosPhi = Math.Cos(footpointLatitude);
+            nu2 = eccPrimeSquared * Math.Pow(cosPhi, 2.0);
 
             // Precalculate N1
-            double N1 = Math.Pow(smA, 2.0) / (smB * Math.Sqrt(1 + c2d));
-            C1 = N1;
+            double N1 = Math.Pow(smA, 2.0) / (smB * Math.Sqrt(1 + nu2));
+            nPow = N1;
 
             // Precalculate tan (footpointLatitude)
-            T1 = Math.Tan(footpointLatitude);
-            c3d = T1 * T1;
-            double temp = c3d * c3d;
+            t = Math.Tan(footpointLatitude);
+            t2 = t * t;
+            double t4 = t2 * t2;
 
-            // C1 accumulates N1 raised to 1, 2, 3 and so on, one power per step. Each coefficient
+            // nPow accumulates N1 raised to 1, 2, 3 and so on, one power per step. Each coefficient
             // needs the next power, so these lines must stay in this order.
-            double cgx = 1 / (C1 * c1d);
-            C1 *= N1;
-            double cgy = T1 / (2 * C1);
-            C1 *= N1;
-            double cgx2 = 1 / (6 * C1 * c1d);
-            C1 *= N1;
-            double cgy2 = T1 / (24 * C1);
-            C1 *= N1;
-            double cgx3 = 1 / (120 * C1 * c1d);
-            C1 *= N1;
-            double cgy3 = T1 / (720 * C1);
-            C1 *= N1;
-            double cgx4 = 1 / (5040 * C1 * c1d);
-            C1 *= N1;
-            double cgy4 = T1 / (40320 * C1);
+            double x1frac = 1 / (nPow * cosPhi);
+            nPow *= N1;
+            double x2frac = t / (2 * nPow);
+            nPow *= N1;
+            double x3frac = 1 / (6 * nPow * cosPhi);
+            nPow *= N1;
+            double x4frac = t / (24 * nPow);
+            nPow *= N1;
+            double x5frac = 1 / (120 * nPow * cosPhi);
+            nPow *= N1;
+            double x6frac = t / (720 * nPow);
+            nPow *= N1;
+            double x7frac = 1 / (5040 * nPow * cosPhi);
+            nPow *= N1;
+            double x8frac = t / (40320 * nPow);
 
-            double lc1 = -1 - c2d;
-            double lc2 = -1 - 2 * c3d - c2d;
-            double lc3 = 5 + 3 * c3d + 6*c2d - 6 * c3d * c2d - 3 * (c2d * c2d) - 9 * c3d * (c2d * c2d);
-            double lc4 = 5 + 28 * c3d + 24 * temp + 6 * c2d + 8 * c3d * c2d;
-            double lc5 = -61 - 90 * c3d - 45 * temp - 107 * c2d + 162 * c3d * c2d;
-            double lc6 = -61 - 662 * c3d - 1320 * temp - 720 * (temp * c3d);
-            double lc7 = 1385 + 3633 * c3d + 4095 * temp + 1575 * (temp * c3d);
+            double x2coef = -1 - nu2;
+            double x3coef = -1 - 2 * t2 - nu2;
+            double x4coef = 5 + 3 * t2 + 6*nu2 - 6 * t2 * nu2 - 3 * (nu2 * nu2) - 9 * t2 * (nu2 * nu2);
+            double x5coef = 5 + 28 * t2 + 24 * t4 + 6 * nu2 + 8 * t2 * nu2;
+            double x6coef = -61 - 90 * t2 - 45 * t4 - 107 * nu2 + 162 * t2 * nu2;
+            double x7coef = -61 - 662 * t2 - 1320 * t4 - 720 * (t4 * t2);
+            double x8coef = 1385 + 3633 * t2 + 4095 * t4 + 1575 * (t4 * t2);
 
-            double lat = footpointLatitude + cgy * lc1 * (x*x) + cgy2 * lc3 * Math.Pow(x, 4.0) + cgy3 * lc5 * Math.Pow(x, 6.0) + cgy4 * lc7 * Math.Pow(x, 8.0);
-            double lon = lambda0 + cgx * x + cgx2 * lc2 * Math.Pow(x, 3.0) + cgx3 * lc4 * Math.Pow(x, 5.0) + cgx4 * lc6 * Math.Pow(x, 7.0);
+            double lat = footpointLatitude + x2frac * x2coef * (x*x) + x4frac * x4coef * Math.Pow(x, 4.0) + x6frac * x6coef * Math.Pow(x, 6.0) + x8frac * x8coef * Math.Pow(x, 8.0);
+            double lon = lambda0 + x1frac * x + x3frac * x3coef * Math.Pow(x, 3.0) + x5frac * x5coef * Math.Pow(x, 5.0) + x7frac * x7coef * Math.Pow(x, 7.0);
             return new LatLonCoords(lat, lon);
         }
 
