@@ -45,8 +45,6 @@ namespace UTMcalc
         /// </summary>
         private int TilePixels()
         {
-            float ctrlRatio = this.Width / this.Height;
-            float boundryRatio = (float)TilesX / TilesY;
             float tsW;
             if (this.Width / (float)TilesX > this.Width / BoundaryTilesX)
                 tsW = this.Width / BoundaryTilesX;
