@@ -10,15 +10,16 @@ using Imaging = System.Drawing.Imaging;
 
 namespace TextureWater
 {
+    public delegate void Output(string s);
+
     /// <summary>
     /// Inputs are bitmap texture tiles, optionally with matching alpha bitmaps.
     /// Output:
     /// Chunk bitmaps in the input folder and its dds subfolder, optionally converted to DDS by nvDXT.
     /// </summary>
-        public delegate void Output(string s);
     public static class Waterizer
     {
-        private const int BMP_24_BIT_OFFSET = 54;
+        private const int BMP_HEADER_SIZE = 54;
 
         private static List<string> _aBmpFiles;
         private static List<string> _tBmpFiles;
@@ -225,21 +226,15 @@ namespace TextureWater
 
         public static void ChunkAddAlpha(string chunkTFile, int chunkW)
         {
-            string chunkAFile = chunkTFile.Substring(InputFolder.Length + 1);
-            string chunkF = "a" + chunkAFile;
+            string chunk = chunkTFile.Substring(InputFolder.Length + 1);
+            string alpha = "a" + chunk;
 
-            AddAlphaFromFile(InputFolder, InputFolder, chunkAFile, chunkF, chunkW);
+            AddAlphaFromFile(InputFolder, InputFolder, chunk, alpha, chunkW);
         }
         public static void AddAlphaFromFile(string input, string output, string chunk, string alpha, int chunkW)
         {
             Bitmap cBmp = new Bitmap(Path.Combine(input, chunk));
             Bitmap aBmp = new Bitmap(Path.Combine(input, alpha));
-
-            byte[] cb;
-            byte[] ab;
-
-            int offset;
-            double pixelsize;
 
             // Converting to 32-bit overwrites the input file in place. The raw byte copy below
             // assumes both files hold four bytes per pixel after the 54-byte header.
@@ -271,20 +266,14 @@ namespace TextureWater
 
             // Both files are reread from disk after any conversion, so the byte arrays reflect the
             // saved 32-bit layout, not the bitmaps loaded at the start.
-            cb = File.ReadAllBytes(Path.Combine(input, chunk));
-            ab = File.ReadAllBytes(Path.Combine(input, alpha));
-            offset = BMP_24_BIT_OFFSET;
-            // The value left in pixelsize is the byte count per pixel. For a 2048-wide 32-bit
-            // chunk it comes to (16777270 - 54) / 2048² = 4.
-            pixelsize = cb.Length - BMP_24_BIT_OFFSET;
-            pixelsize /= Math.Pow(chunkW, 2);
-            pixelsize = Convert.ToInt32(pixelsize);
+            byte[] cb = File.ReadAllBytes(Path.Combine(input, chunk));
+            byte[] ab = File.ReadAllBytes(Path.Combine(input, alpha));
 
-            // In 32-bit BMP pixel data each pixel is stored as B, G, R, A. Starting at offset + 3
-            // therefore visits every alpha byte, and p - 1 is the red byte of the same pixel in
+            // In 32-bit BMP pixel data each pixel is stored as B, G, R, A. Starting 3 bytes past the
+            // header therefore visits every alpha byte, and p - 1 is the red byte of the same pixel in
             // the alpha file. The alpha file must be at least as long as the chunk file, or the
             // read runs past its end.
-            for (int p = offset + 3; p < cb.Length; p += 4)
+            for (int p = BMP_HEADER_SIZE + 3; p < cb.Length; p += 4)
 
             {
                 cb[p] = ab[p - 1];
@@ -356,9 +345,7 @@ namespace TextureWater
             Imaging.PixelFormat pf1 = bmp1.PixelFormat;
             Imaging.PixelFormat pf2 = bmp2.PixelFormat;
 
-            Imaging.PixelFormat pfout = Imaging.PixelFormat.Undefined;
-
-            pfout = Imaging.PixelFormat.Format32bppArgb;
+            Imaging.PixelFormat pfout = Imaging.PixelFormat.Format32bppArgb;
 
             // Work out the parameters used during iteration.
             byte pixel1Size = 4;
